@@ -1,0 +1,88 @@
+/*
+ * Stand-in for the BepInEx loader: the plug-in attribute and base class, a log source writing to
+ * the console, a config file of [section] and key = value lines, and a chainloader that adds each
+ * plug-in of an assembly to a GameObject.
+ */
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using System.Reflection;
+using UnityEngine;
+
+namespace BepInEx
+{
+    public class BepInPlugin(string GUID, string Name, string Version) : Attribute
+    {
+        public string GUID = GUID, Name = Name, Version = Version;
+    }
+
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        protected ManualLogSource Logger { get; }
+        public ConfigFile Config { get; }
+        protected BaseUnityPlugin()
+        {
+            var info = GetType().GetCustomAttribute<BepInPlugin>();
+            Logger = new ManualLogSource(info.Name);
+            Config = new ConfigFile(Path.Combine("BepInEx", "config", info.GUID + ".cfg"));
+        }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource(string sourceName)
+    {
+        public void LogDebug(object data) => Log("Debug", data);
+        public void LogError(object data) => Log("Error", data);
+        public void LogFatal(object data) => Log("Fatal", data);
+        public void LogInfo(object data) => Log("Info", data);
+        public void LogMessage(object data) => Log("Message", data);
+        public void LogWarning(object data) => Log("Warning", data);
+        void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName}] {data}");
+    }
+}
+
+namespace BepInEx.Configuration
+{
+    public class ConfigEntry<T>
+    {
+        public T Value { get; set; }
+    }
+
+    public class ConfigFile(string path)
+    {
+        readonly Dictionary<(string, string), object> entries = new();
+
+        // The value under the key in its section, else the default, written there.
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
+        {
+            if (!entries.TryGetValue((section, key), out var entry))
+            {
+                var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : [];
+                int start = lines.IndexOf($"[{section}]");
+                var line = lines.Skip(start + 1).TakeWhile(l => start >= 0 && !l.StartsWith('[')).FirstOrDefault(l => l.Split('=')[0].Trim() == key);
+                if (line is null)
+                {
+                    line = $"{key} = {(defaultValue is bool ? $"{defaultValue}".ToLowerInvariant() : defaultValue)}";
+                    lines.InsertRange(start < 0 ? lines.Count : start + 1, start < 0 ? [$"[{section}]", line] : [line]);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    File.WriteAllLines(path, lines);
+                }
+                entries[(section, key)] = entry = new ConfigEntry<T> { Value = (T)Convert.ChangeType(line.Split('=')[1].Trim(), typeof(T)) };
+            }
+            return (ConfigEntry<T>)entry;
+        }
+    }
+}
+
+namespace BepInEx.Bootstrap
+{
+    public static class Chainloader
+    {
+        public static readonly GameObject ManagerObject = new("BepInEx_Manager");
+
+        public static List<BaseUnityPlugin> Load(string assemblyPath) => Assembly.LoadFrom(assemblyPath).GetTypes()
+            .Where(t => t.IsDefined(typeof(BepInPlugin)))
+            .Select(t => (BaseUnityPlugin)ManagerObject.AddComponent(t)).ToList();
+    }
+}
