@@ -1,8 +1,4 @@
-/*
- * Stand-in for the BepInEx loader: the plug-in attribute and base class, a log source writing to
- * the console, a config file of [section] and key = value lines, and a chainloader that adds each
- * plug-in of an assembly to a GameObject.
- */
+// Stand-in for the BepInEx loader: plug-in base class, console log, config file and chainloader.
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using System.Reflection;

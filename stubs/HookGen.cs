@@ -1,7 +1,6 @@
 /*
- * Replacement for the On. and IL. hook events that MonoMod's HookGen makes per game method, and
- * its endpoint manager, applying each hook at once: an On hook as a Harmony prefix calling the
- * hook with an orig that runs the original body, an IL hook as a transpiler.
+ * Replacement for MonoMod's generated On. and IL. hook events and their endpoint manager: an On hook
+ * is a Harmony prefix calling the hook with an orig that runs the original body, an IL hook a transpiler.
  */
 using HarmonyLib;
 using MonoMod.Cil;

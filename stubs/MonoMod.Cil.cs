@@ -1,7 +1,4 @@
-/*
- * Replacement for MonoMod's IL cursor: the hooked method's instructions, carried in and out by a
- * Harmony transpiler, as Mono.Cecil instructions whose operands stay the reflection objects.
- */
+// Replacement for MonoMod's IL cursor over Mono.Cecil instructions, carried by a Harmony transpiler.
 using HarmonyLib;
 using Mono.Cecil.Cil;
 using System.Reflection;

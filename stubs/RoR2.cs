@@ -1,7 +1,6 @@
 /*
- * Stand-in for the game's assembly: a body with its buffs, a skill, the cleanse, and the three
- * False Son states, with plain bodies of the shape the plug-in's hooks look for. The world holds
- * one collider, flat ground at y = 0, and no aim-assist targets.
+ * Stand-in for the game: a body, a skill, the cleanse and the False Son states, with plain bodies
+ * of the shape the plug-in's hooks look for. The one collider is flat ground at y = 0.
  */
 using RoR2;
 using UnityEngine;

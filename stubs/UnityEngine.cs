@@ -1,8 +1,4 @@
-/*
- * Stand-in for the Unity engine: objects that test false once destroyed, GameObjects with
- * components and a transform, and plain vector, rotation and ray types. Nothing is rendered; the
- * host drives a frame by sending "LateUpdate" to an object.
- */
+// Stand-in for the Unity engine. Nothing is rendered; the host drives a frame by sending "LateUpdate".
 using System.Reflection;
 
 namespace UnityEngine
