@@ -1,15 +1,13 @@
 // The stand-in host: loads the plug-in through the chainloader, then plays each hooked state once.
-using BepInEx.Bootstrap;
 using EntityStates.FalseSon;
 using RoR2;
 using UnityEngine;
 
-Chainloader.Load(Path.Combine(AppContext.BaseDirectory, "FalseSonFix.dll"));
+BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll");
 ClubGroundSlam.blastProcCoefficient = 0.3f;
 var slam = new ClubGroundSlam();
 slam.OnEnter();
-Console.Write($"Slam, proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, ");
-Console.WriteLine($"{slam.DetonateAuthority().hitCount} hit and {ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
+Console.WriteLine($"Slam, proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, {slam.DetonateAuthority()}, {ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
 foreach (int stock in new[] { 0, 2 })
 {
     var skill = new GenericSkill { stock = stock, maxStock = 3, rechargeStopwatch = 1, finalRechargeInterval = 4 };
@@ -17,7 +15,7 @@ foreach (int stock in new[] { 0, 2 })
     Console.WriteLine($"Burst prep, secondary at {stock} of 3, stopwatch 1 of 4: {skill.stock}, stopwatch {skill.rechargeStopwatch}");
 }
 var body = new GameObject("BrotherBody").AddComponent<CharacterBody>();
-body.aimRay = new Ray(new Vector3(0, 2, 0), new Vector3(0, -1, 1));
+body.aimRay = new Ray(new Vector3(0, 2, 5), new Vector3(0, -1, 0));
 var laser = new LaserFatherCharged { characterBody = body };
 laser.laserOriginTransformSprinting.position = new Vector3(0, 1, 1);
 laser.OnEnter();
@@ -28,7 +26,6 @@ foreach (bool sprinting in new[] { false, true })
     laser.laserEffect.SendMessage("LateUpdate");
     Console.WriteLine($"Laser frame, sprinting {sprinting}: effect at {laser.laserEffect.transform.position}, end at {laser.laserEffectEnd.transform.position}");
 }
-laser.OnExit();
 body.buffs.AddRange([DLC2Content.Buffs.lunarruin, new() { name = "bleed", isDebuff = true }, new() { name = "armor" }]);
 var cleanseArgs = new CleanseSystem.CleanseArgs();
 CleanseSystem.CleanseBodyServer(body, ref cleanseArgs);

@@ -19,7 +19,7 @@ namespace BepInEx
         {
             var info = GetType().GetCustomAttribute<BepInPlugin>();
             Logger = new ManualLogSource(info.Name);
-            Config = new ConfigFile(Path.Combine("BepInEx", "config", info.GUID + ".cfg"));
+            Config = new ConfigFile($"BepInEx/config/{info.GUID}.cfg");
         }
     }
 }
@@ -47,24 +47,24 @@ namespace BepInEx.Configuration
 
     public class ConfigFile(string path)
     {
-        readonly Dictionary<(string, string), object> entries = new();
+        Dictionary<string, object> entries = new();
 
         // The value under the key in its section, else the default, written there.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
         {
-            if (!entries.TryGetValue((section, key), out var entry))
+            if (!entries.TryGetValue($"[{section}]{key}", out var entry))
             {
                 var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : [];
                 int start = lines.IndexOf($"[{section}]");
-                var line = lines.Skip(start + 1).TakeWhile(l => start >= 0 && !l.StartsWith('[')).FirstOrDefault(l => l.Split('=')[0].Trim() == key);
+                var line = lines.Skip(start + 1).TakeWhile(l => start >= 0 && !l.StartsWith('[')).FirstOrDefault(l => l.StartsWith(key + " ="));
                 if (line is null)
                 {
-                    line = $"{key} = {(defaultValue is bool ? $"{defaultValue}".ToLowerInvariant() : defaultValue)}";
+                    line = $"{key} = {(defaultValue is bool ? $"{defaultValue}".ToLower() : defaultValue)}";
                     lines.InsertRange(start < 0 ? lines.Count : start + 1, start < 0 ? [$"[{section}]", line] : [line]);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllLines(path, lines);
                 }
-                entries[(section, key)] = entry = new ConfigEntry<T> { Value = (T)Convert.ChangeType(line.Split('=')[1].Trim(), typeof(T)) };
+                entries[$"[{section}]{key}"] = entry = new ConfigEntry<T> { Value = (T)Convert.ChangeType(line.Split('=')[1].Trim(), typeof(T)) };
             }
             return (ConfigEntry<T>)entry;
         }
@@ -75,10 +75,9 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static readonly GameObject ManagerObject = new("BepInEx_Manager");
+        public static GameObject ManagerObject = new("BepInEx_Manager");
 
         public static List<BaseUnityPlugin> Load(string assemblyPath) => Assembly.LoadFrom(assemblyPath).GetTypes()
-            .Where(t => t.IsDefined(typeof(BepInPlugin)))
-            .Select(t => (BaseUnityPlugin)ManagerObject.AddComponent(t)).ToList();
+            .Where(t => t.IsDefined(typeof(BepInPlugin))).Select(t => (BaseUnityPlugin)ManagerObject.AddComponent(t)).ToList();
     }
 }

@@ -1,11 +1,10 @@
-/*
- * Replacement for MonoMod's generated On. and IL. hook events and their endpoint manager: an On hook
- * is a Harmony prefix calling the hook with an orig that runs the original body, an IL hook a transpiler.
- */
+// Replacement for MonoMod's generated On. and IL. hook events and their endpoint manager, over Harmony.
 using HarmonyLib;
 using MonoMod.Cil;
-using MonoMod.RuntimeDetour.HookGen;
+using RoR2;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using static MonoMod.RuntimeDetour.HookGen.HookEndpointManager;
 using Game = EntityStates.FalseSon;
 
 namespace MonoMod.RuntimeDetour.HookGen
@@ -14,20 +13,22 @@ namespace MonoMod.RuntimeDetour.HookGen
     {
         static Harmony harmony = new("HookGen");
         static Dictionary<MethodBase, Delegate> hooks = new(), manipulators = new();
-        // The method whose hook is running: orig calls it, and its prefix then lets the original body run.
+        // The method whose hook runs: orig calls it, and its prefix then lets the original body run.
         [ThreadStatic] static MethodBase passing;
 
-        public static void Add(MethodBase method, Delegate hook) => Apply(method, hooks[method] = hook);
-        public static void Remove(MethodBase method, Delegate hook) => Apply(method, hooks.Remove(method));
-        public static void Modify(MethodBase method, Delegate callback) => Apply(method, manipulators[method] = Delegate.Combine(manipulators.GetValueOrDefault(method), callback));
-        public static void Unmodify(MethodBase method, Delegate callback) => Apply(method, manipulators[method] = Delegate.Remove(manipulators[method], callback));
+        public static void Add(MethodBase method, Delegate hook) => Apply(method, hook, manipulators.GetValueOrDefault(method));
+        public static void Remove(MethodBase method, Delegate hook) => Apply(method, null, manipulators.GetValueOrDefault(method));
+        public static void Modify(MethodBase method, Delegate callback) => Apply(method, hooks.GetValueOrDefault(method), Delegate.Combine(manipulators.GetValueOrDefault(method), callback));
+        public static void Unmodify(MethodBase method, Delegate callback) => Apply(method, hooks.GetValueOrDefault(method), Delegate.Remove(manipulators[method], callback));
 
-        static void Apply(MethodBase method, object change)
+        static void Apply(MethodBase method, Delegate hook, Delegate manipulator)
         {
+            hooks[method] = hook;
+            manipulators[method] = manipulator;
             harmony.Unpatch(method, HarmonyPatchType.All, harmony.Id);
             var prefix = ((MethodInfo)method).ReturnType == typeof(void) ? nameof(PrefixVoid) : nameof(Prefix);
-            harmony.Patch(method, hooks.ContainsKey(method) ? new HarmonyMethod(typeof(HookEndpointManager), prefix) : null,
-                transpiler: manipulators.GetValueOrDefault(method) is null ? null : new HarmonyMethod(typeof(HookEndpointManager), nameof(Transpiler)));
+            harmony.Patch(method, hook is null ? null : new HarmonyMethod(typeof(HookEndpointManager), prefix),
+                transpiler: manipulator is null ? null : new HarmonyMethod(typeof(HookEndpointManager), nameof(Transpiler)));
         }
 
         static bool PrefixVoid(MethodBase __originalMethod, object __instance, object[] __args)
@@ -36,7 +37,8 @@ namespace MonoMod.RuntimeDetour.HookGen
             return Prefix(__originalMethod, __instance, __args, ref result);
         }
 
-        // A passed-through call leaves __result as Harmony gave it, a boxed default for a struct.
+        // An On hook: calls the hook with an orig that runs the original body. A passed-through
+        // call leaves __result as Harmony gave it, a boxed default for a struct.
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)
         {
             if (passing == __originalMethod)
@@ -58,6 +60,7 @@ namespace MonoMod.RuntimeDetour.HookGen
             return false;
         }
 
+        // An IL hook: runs the manipulators over the method's instructions.
         static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions, MethodBase __originalMethod)
         {
             var il = new ILContext(instructions);
@@ -73,21 +76,21 @@ namespace On.EntityStates.FalseSon
     {
         public delegate void orig_OnEnter(Game.ClubGroundSlam self);
         public delegate void hook_OnEnter(orig_OnEnter orig, Game.ClubGroundSlam self);
-        public delegate global::RoR2.BlastAttack.Result orig_DetonateAuthority(Game.ClubGroundSlam self);
-        public delegate global::RoR2.BlastAttack.Result hook_DetonateAuthority(orig_DetonateAuthority orig, Game.ClubGroundSlam self);
-        static MethodBase Method(string name) => typeof(Game.ClubGroundSlam).GetMethod(name);
+        public delegate BlastAttack.Result orig_DetonateAuthority(Game.ClubGroundSlam self);
+        public delegate BlastAttack.Result hook_DetonateAuthority(orig_DetonateAuthority orig, Game.ClubGroundSlam self);
+        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.ClubGroundSlam).GetMethod(name);
 
-        public static event hook_OnEnter OnEnter { add => HookEndpointManager.Add(Method(nameof(OnEnter)), value); remove => HookEndpointManager.Remove(Method(nameof(OnEnter)), value); }
-        public static event hook_DetonateAuthority DetonateAuthority { add => HookEndpointManager.Add(Method(nameof(DetonateAuthority)), value); remove => HookEndpointManager.Remove(Method(nameof(DetonateAuthority)), value); }
+        public static event hook_OnEnter OnEnter { add => Add(Method(), value); remove => Remove(Method(), value); }
+        public static event hook_DetonateAuthority DetonateAuthority { add => Add(Method(), value); remove => Remove(Method(), value); }
     }
 
     public static class LaserFatherCharged
     {
         public delegate void orig_OnEnter(Game.LaserFatherCharged self);
         public delegate void hook_OnEnter(orig_OnEnter orig, Game.LaserFatherCharged self);
-        static MethodBase Method(string name) => typeof(Game.LaserFatherCharged).GetMethod(name);
+        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherCharged).GetMethod(name);
 
-        public static event hook_OnEnter OnEnter { add => HookEndpointManager.Add(Method(nameof(OnEnter)), value); remove => HookEndpointManager.Remove(Method(nameof(OnEnter)), value); }
+        public static event hook_OnEnter OnEnter { add => Add(Method(), value); remove => Remove(Method(), value); }
     }
 }
 
@@ -95,17 +98,17 @@ namespace IL.EntityStates.FalseSon
 {
     public static class LaserFatherBurstPrep
     {
-        static MethodBase Method(string name) => typeof(Game.LaserFatherBurstPrep).GetMethod(name);
+        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherBurstPrep).GetMethod(name);
 
-        public static event ILContext.Manipulator OnEnter { add => HookEndpointManager.Modify(Method(nameof(OnEnter)), value); remove => HookEndpointManager.Unmodify(Method(nameof(OnEnter)), value); }
+        public static event ILContext.Manipulator OnEnter { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
     }
 
     public static class LaserFatherCharged
     {
-        static MethodBase Method(string name) => typeof(Game.LaserFatherCharged).GetMethod(name);
+        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherCharged).GetMethod(name);
 
-        public static event ILContext.Manipulator OnEnter { add => HookEndpointManager.Modify(Method(nameof(OnEnter)), value); remove => HookEndpointManager.Unmodify(Method(nameof(OnEnter)), value); }
-        public static event ILContext.Manipulator FixedUpdate { add => HookEndpointManager.Modify(Method(nameof(FixedUpdate)), value); remove => HookEndpointManager.Unmodify(Method(nameof(FixedUpdate)), value); }
+        public static event ILContext.Manipulator OnEnter { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
+        public static event ILContext.Manipulator FixedUpdate { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
     }
 }
 
@@ -113,8 +116,8 @@ namespace IL.RoR2
 {
     public static class CleanseSystem
     {
-        static MethodBase Method(string name) => typeof(global::RoR2.CleanseSystem).GetMethod(name);
+        static MethodBase Method => typeof(global::RoR2.CleanseSystem).GetMethod("CleanseBodyServer");
 
-        public static event ILContext.Manipulator CleanseBodyServer_CharacterBody_refCleanseArgs { add => HookEndpointManager.Modify(Method("CleanseBodyServer"), value); remove => HookEndpointManager.Unmodify(Method("CleanseBodyServer"), value); }
+        public static event ILContext.Manipulator CleanseBodyServer_CharacterBody_refCleanseArgs { add => Modify(Method, value); remove => Unmodify(Method, value); }
     }
 }

@@ -4,86 +4,85 @@ using Mono.Cecil.Cil;
 using System.Reflection;
 using SRE = System.Reflection.Emit;
 
-namespace MonoMod.Cil
+namespace MonoMod.Cil;
+
+public enum MoveType { Before, After }
+
+public class ILContext
 {
-    public enum MoveType { Before, After }
+    public delegate void Manipulator(ILContext il);
 
-    public class ILContext
+    internal static Dictionary<short, OpCode> CecilOpCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+    static Dictionary<short, SRE.OpCode> ReflectionOpCodes = typeof(SRE.OpCodes).GetFields().Select(f => (SRE.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+
+    public List<Instruction> Instrs = new();
+    Dictionary<Instruction, CodeInstruction> originals = new();
+
+    internal ILContext(IEnumerable<CodeInstruction> instructions)
     {
-        public delegate void Manipulator(ILContext il);
-
-        internal static Dictionary<short, OpCode> CecilOpCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
-        static Dictionary<short, SRE.OpCode> ReflectionOpCodes = typeof(SRE.OpCodes).GetFields().Select(f => (SRE.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
-
-        public List<Instruction> Instrs = new();
-        Dictionary<Instruction, CodeInstruction> originals = new();
-
-        internal ILContext(IEnumerable<CodeInstruction> instructions)
+        foreach (var code in instructions)
         {
-            foreach (var code in instructions)
+            originals[Insert(Instrs.Count, CecilOpCodes[code.opcode.Value], code.operand)] = code;
+        }
+    }
+
+    internal Instruction Insert(int index, OpCode opcode, object operand)
+    {
+        var instruction = Instruction.Create(OpCodes.Nop);
+        instruction.OpCode = opcode;
+        instruction.Operand = operand;
+        Instrs.Insert(index, instruction);
+        return instruction;
+    }
+
+    // Each original instruction is kept, with its labels and blocks, under its new opcode.
+    internal IEnumerable<CodeInstruction> ToCodeInstructions() => Instrs.Select(i =>
+    {
+        var code = originals.GetValueOrDefault(i) ?? new CodeInstruction(SRE.OpCodes.Nop);
+        code.opcode = ReflectionOpCodes[i.OpCode.Value];
+        code.operand = i.OpCode.OperandType == OperandType.InlineNone ? null : i.Operand;
+        return code;
+    }).ToList();
+}
+
+public class ILCursor(ILContext context)
+{
+    public int Index { get; set; }
+    public Instruction Next => context.Instrs.ElementAtOrDefault(Index);
+
+    public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
+    {
+        for (int i = Index; i + predicates.Length <= context.Instrs.Count; i++)
+        {
+            if (predicates.Select((match, j) => match(context.Instrs[i + j])).All(b => b))
             {
-                originals[Insert(Instrs.Count, CecilOpCodes[code.opcode.Value], code.operand)] = code;
+                Index = moveType == MoveType.After ? i + predicates.Length : i;
+                return true;
             }
         }
-
-        internal Instruction Insert(int index, OpCode opcode, object operand)
-        {
-            var instruction = Instruction.Create(OpCodes.Nop);
-            instruction.OpCode = opcode;
-            instruction.Operand = operand;
-            Instrs.Insert(index, instruction);
-            return instruction;
-        }
-
-        // Each original instruction is kept, with its labels and blocks, under its new opcode.
-        internal IEnumerable<CodeInstruction> ToCodeInstructions() => Instrs.Select(i =>
-        {
-            var code = originals.GetValueOrDefault(i) ?? new CodeInstruction(SRE.OpCodes.Nop);
-            code.opcode = ReflectionOpCodes[i.OpCode.Value];
-            code.operand = i.OpCode.OperandType == OperandType.InlineNone ? null : i.Operand;
-            return code;
-        }).ToList();
+        return false;
     }
 
-    public class ILCursor(ILContext context)
+    public ILCursor Emit(OpCode opcode) => Emit(opcode, null);
+
+    public ILCursor EmitDelegate<T>(T cb) where T : Delegate
     {
-        public int Index { get; set; }
-        public Instruction Next => Index < context.Instrs.Count ? context.Instrs[Index] : null;
-
-        public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
-        {
-            for (int i = Index; i + predicates.Length <= context.Instrs.Count; i++)
-            {
-                if (predicates.Select((match, j) => match(context.Instrs[i + j])).All(b => b))
-                {
-                    Index = moveType == MoveType.After ? i + predicates.Length : i;
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public ILCursor Emit(OpCode opcode) => Emit(opcode, null);
-
-        public ILCursor EmitDelegate<T>(T cb) where T : Delegate
-        {
-            var call = CodeInstruction.CallClosure(cb);
-            return Emit(ILContext.CecilOpCodes[call.opcode.Value], call.operand);
-        }
-
-        ILCursor Emit(OpCode opcode, object operand)
-        {
-            context.Insert(Index++, opcode, operand);
-            return this;
-        }
+        var call = CodeInstruction.CallClosure(cb);
+        return Emit(ILContext.CecilOpCodes[call.opcode.Value], call.operand);
     }
 
-    public static class ILPatternMatchingExt
+    ILCursor Emit(OpCode opcode, object operand)
     {
-        public static bool MatchLdfld<T>(this Instruction instr, string name) =>
-            instr.OpCode == OpCodes.Ldfld && instr.Operand is FieldInfo f && f.DeclaringType == typeof(T) && f.Name == name;
-
-        public static bool MatchCallvirt<T>(this Instruction instr, string name) =>
-            instr.OpCode == OpCodes.Callvirt && instr.Operand is MethodBase m && m.DeclaringType == typeof(T) && m.Name == name;
+        context.Insert(Index++, opcode, operand);
+        return this;
     }
+}
+
+public static class ILPatternMatchingExt
+{
+    public static bool MatchLdfld<T>(this Instruction instr, string name) =>
+        instr.OpCode == OpCodes.Ldfld && instr.Operand is FieldInfo f && f.DeclaringType == typeof(T) && f.Name == name;
+
+    public static bool MatchCallvirt<T>(this Instruction instr, string name) =>
+        instr.OpCode == OpCodes.Callvirt && instr.Operand is MethodBase m && m.DeclaringType == typeof(T) && m.Name == name;
 }

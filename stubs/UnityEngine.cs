@@ -1,83 +1,79 @@
 // Stand-in for the Unity engine. Nothing is rendered; the host drives a frame by sending "LateUpdate".
 using System.Reflection;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class Object
 {
-    public class Object
+    bool destroyed;
+    public static void Destroy(Object obj) => obj.destroyed = true;
+    public static implicit operator bool(Object obj) => obj is not null && !obj.destroyed;
+}
+
+public class GameObject(string name) : Object
+{
+    public string name = name;
+    public Transform transform = new();
+    List<Component> components = new();
+
+    public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+    public Component AddComponent(Type type)
     {
-        bool destroyed;
-        public static void Destroy(Object obj) => obj.destroyed = true;
-        public static implicit operator bool(Object obj) => obj is not null && !obj.destroyed;
+        var component = (Component)Activator.CreateInstance(type);
+        component.gameObject = this;
+        components.Add(component);
+        Call(component, "Awake");
+        return component;
     }
 
-    public class GameObject(string name) : Object
-    {
-        public string name = name;
-        public Transform transform = new();
-        readonly List<Component> components = new();
+    public void SendMessage(string methodName) => components.ToList().ForEach(c => { if (this && c) Call(c, methodName); });
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+    static void Call(Component component, string methodName) =>
+        component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+}
 
-        public Component AddComponent(Type type)
-        {
-            var component = (Component)Activator.CreateInstance(type);
-            component.gameObject = this;
-            components.Add(component);
-            Call(component, "Awake");
-            return component;
-        }
+public class Component : Object
+{
+    public GameObject gameObject;
+}
 
-        public void SendMessage(string methodName) => components.ToList().ForEach(c => { if (this && c) Call(c, methodName); });
+public class MonoBehaviour : Component;
 
-        static void Call(Component component, string methodName) => component.GetType()
-            .GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
-    }
+public class Transform
+{
+    public Vector3 position;
+    public Quaternion rotation;
+    public Transform parent { get; set; }
+}
 
-    public class Component : Object
-    {
-        public GameObject gameObject;
-    }
+public record struct Vector3(float x, float y, float z)
+{
+    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
+    public Vector3 normalized => this * (1 / magnitude);
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1;
+    public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
+    public override string ToString() => $"({x}, {y}, {z})";
+}
 
-    public class MonoBehaviour : Component;
+// A rotation kept as the direction it turns the forward axis to.
+public record struct Quaternion(Vector3 forward);
 
-    public class Transform
-    {
-        public Vector3 position;
-        public Quaternion rotation;
-        public Transform parent { get; set; }
-    }
+public struct Ray(Vector3 origin, Vector3 direction)
+{
+    Vector3 _direction = direction.normalized;
+    public Vector3 origin = origin;
+    public Vector3 direction { get => _direction; set => _direction = value.normalized; }
+}
 
-    public record struct Vector3(float x, float y, float z)
-    {
-        public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-        public Vector3 normalized => this * (1 / magnitude);
-        public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1;
-        public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
-        // Near enough counts as equal, as in the engine.
-        public bool Equals(Vector3 other) => (this - other).magnitude < 1e-5f;
-        public override int GetHashCode() => 0;
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
-    }
+public struct RaycastHit
+{
+    public Vector3 point;
+}
 
-    // A rotation kept as the direction it turns the forward axis to.
-    public record struct Quaternion(Vector3 forward);
-
-    public struct Ray(Vector3 origin, Vector3 direction)
-    {
-        Vector3 _direction = direction.normalized;
-        public Vector3 origin = origin;
-        public Vector3 direction { get => _direction; set => _direction = value.normalized; }
-    }
-
-    public struct RaycastHit
-    {
-        public Vector3 point;
-    }
-
-    public static class Mathf
-    {
-        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        public static float Floor(float f) => MathF.Floor(f);
-    }
+public static class Mathf
+{
+    public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+    public static float Floor(float f) => MathF.Floor(f);
 }

@@ -1,33 +1,29 @@
 using EntityStates.FalseSon;
 using MonoMod.Cil;
-using MonoMod.RuntimeDetour.HookGen;
 using RoR2;
 using UnityEngine;
 using Xunit;
 
-// Harmony's patches hold for the whole process: the plug-in loads once, in a fresh directory.
-public class LoadedPlugin
+public class PluginTests
 {
-    public StringWriter Output = new();
-    public BepInEx.BaseUnityPlugin Plugin;
-    public string LoadOutput;
+    static StringWriter output = new();
+    static BepInEx.BaseUnityPlugin plugin;
+    static string loadOutput;
 
-    public LoadedPlugin()
+    // Harmony's patches hold for the whole process: the plug-in loads once, in a fresh directory.
+    static PluginTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
-        Console.SetOut(Output);
-        Plugin = BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll").Single();
-        LoadOutput = Output.ToString();
+        Console.SetOut(output);
+        plugin = BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll").Single();
+        loadOutput = output.ToString();
     }
-}
 
-public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
-{
     [Fact]
     public void LoadsWithItsConfigEntryAndEveryPatch()
     {
         Assert.Equal(["[main]", "does mithrix cleanse ruin = false"], File.ReadAllLines("BepInEx/config/com.eldelin.FalseSonFixes.cfg"));
-        Assert.DoesNotContain("[Error", loaded.LoadOutput);
+        Assert.DoesNotContain("[Error", loadOutput);
     }
 
     [Fact]
@@ -37,7 +33,7 @@ public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
         var slam = new ClubGroundSlam();
         slam.OnEnter();
         Assert.Equal(1, slam.procCoefficient);
-        Assert.Equal(1, slam.DetonateAuthority().hitCount);
+        Assert.Equal(new(1), slam.DetonateAuthority());
         Assert.Equal(1, ClubGroundSlam.blastProcCoefficient);
     }
 
@@ -54,7 +50,7 @@ public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
     [Fact]
     public void CleanseSparesRuinOnABrotherWhileTheFlagIsOn()
     {
-        var flag = loaded.Plugin.Config.Bind("main", "does mithrix cleanse ruin", false);
+        var flag = plugin.Config.Bind("main", "does mithrix cleanse ruin", false);
         Assert.Equal(["armor"], Cleanse("BrotherBody"));
         flag.Value = true;
         Assert.Equal(["lunarruin", "armor"], Cleanse("BrotherBody"));
@@ -75,8 +71,8 @@ public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
     public void AHookThatFindsNothingLogsAndLeavesTheMethod()
     {
         var method = typeof(PluginTests).GetMethod(nameof(Twice));
-        HookEndpointManager.Modify(method, Delegate.CreateDelegate(typeof(ILContext.Manipulator), loaded.Plugin, "LaserFatherBurstPrep_OnEnter"));
-        Assert.Contains("[Error  :FalseSonFixes] burt patch fail", loaded.Output.ToString());
+        MonoMod.RuntimeDetour.HookGen.HookEndpointManager.Modify(method, Delegate.CreateDelegate(typeof(ILContext.Manipulator), plugin, "LaserFatherBurstPrep_OnEnter"));
+        Assert.Contains("[Error  :FalseSonFixes] burt patch fail", output.ToString());
         Assert.Equal(4, method.Invoke(null, [2]));
     }
 
@@ -90,9 +86,9 @@ public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
         laser.FixedUpdate();
         Assert.Equal(default, laser.laserEffect.transform.position);
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new Vector3(0, 1, 0), laser.laserEffect.transform.position);
-        Assert.Equal(Util.QuaternionSafeLookRotation(new Vector3(0, -1, 1)), laser.laserEffect.transform.rotation);
-        Assert.Equal(new Vector3(0, 0, 2), laser.laserEffectEnd.transform.position);
+        Assert.Equal(new(0, 1, 0), laser.laserEffect.transform.position);
+        Assert.Equal(new(new(0, -1, 0)), laser.laserEffect.transform.rotation);
+        Assert.Equal(new(0, 0, 5), laser.laserEffectEnd.transform.position);
     }
 
     [Fact]
@@ -101,20 +97,20 @@ public class PluginTests(LoadedPlugin loaded) : IClassFixture<LoadedPlugin>
         var laser = Laser(1);
         laser.characterBody.isSprinting = true;
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new Vector3(0, 1, 1), laser.laserEffect.transform.position);
-        Assert.Equal(laser.GetCameraAimRay().GetEndPosition(), laser.laserEffectEnd.transform.position);
+        Assert.Equal(new(0, 1, 1), laser.laserEffect.transform.position);
+        Assert.Equal(new(0, 102, 5), laser.laserEffectEnd.transform.position);
         laser.OnExit();
         laser.characterBody.isSprinting = false;
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new Vector3(0, 1, 1), laser.laserEffect.transform.position);
+        Assert.Equal(new(0, 1, 1), laser.laserEffect.transform.position);
     }
 
     static LaserFatherCharged Laser(float aimY)
     {
         var laser = new LaserFatherCharged { characterBody = new GameObject("BrotherBody").AddComponent<CharacterBody>() };
-        laser.characterBody.aimRay = new Ray(new Vector3(0, 2, 0), new Vector3(0, aimY, 1));
-        laser.laserOriginTransformStanding.position = new Vector3(0, 1, 0);
-        laser.laserOriginTransformSprinting.position = new Vector3(0, 1, 1);
+        laser.characterBody.aimRay = new(new(0, 2, 5), new(0, aimY, 0));
+        laser.laserOriginTransformStanding.position = new(0, 1, 0);
+        laser.laserOriginTransformSprinting.position = new(0, 1, 1);
         laser.OnEnter();
         return laser;
     }

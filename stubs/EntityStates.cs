@@ -1,0 +1,63 @@
+// Stand-in for the game's False Son states, with plain bodies of the shape the plug-in's hooks look for.
+using RoR2;
+using UnityEngine;
+
+namespace EntityStates.FalseSon;
+
+public class EntityState
+{
+    public CharacterBody characterBody;
+    public SkillLocator skillLocator;
+    public GameObject gameObject => characterBody.gameObject;
+}
+
+public class ClubGroundSlam : EntityState
+{
+    public static float blastProcCoefficient = 1;
+    public float procCoefficient;
+
+    public void OnEnter() => procCoefficient = blastProcCoefficient;
+
+    // Each detonation halves the shared coefficient that the next slam reads.
+    public BlastAttack.Result DetonateAuthority()
+    {
+        blastProcCoefficient = procCoefficient / 2;
+        return new BlastAttack.Result(1);
+    }
+}
+
+public class LaserFatherBurstPrep : EntityState
+{
+    public float secondaryRefillPercentage;
+
+    public void OnEnter() => skillLocator.secondary.AddStocksSimulated(skillLocator.secondary.maxStock);
+}
+
+public class LaserFatherCharged : EntityState
+{
+    public static float maxDistance = 100;
+    public GameObject laserEffect, laserEffectEnd;
+    public ChildLocator laserChildLocator;
+    public Transform laserOriginTransformStanding = new(), laserOriginTransformSprinting = new();
+
+    public InputBankTest.AimRayInfo GetCameraAimRay() => new(characterBody.aimRay, maxDistance);
+
+    public void OnEnter()
+    {
+        laserEffect = new GameObject("LaserEffect");
+        laserChildLocator = laserEffect.AddComponent<ChildLocator>();
+        laserEffectEnd = new GameObject("LaserEffectEnd");
+        laserEffect.transform.parent = laserOriginTransformStanding;
+        laserEffectEnd.transform.parent = laserEffect.transform;
+    }
+
+    public void FixedUpdate()
+    {
+        if (laserEffect)
+        {
+            laserEffect.transform.position = laserOriginTransformStanding.position;
+        }
+    }
+
+    public void OnExit() => UnityEngine.Object.Destroy(laserEffect);
+}
