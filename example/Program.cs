@@ -7,17 +7,15 @@ BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll")
 ClubGroundSlam.blastProcCoefficient = 0.3f;
 var slam = new ClubGroundSlam();
 slam.OnEnter();
-Console.WriteLine($"Slam, proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, {slam.DetonateAuthority()}, {ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
-foreach (int stock in new[] { 0, 2 })
-{
-    var skill = new GenericSkill { stock = stock, maxStock = 3, rechargeStopwatch = 1, finalRechargeInterval = 4 };
-    new LaserFatherBurstPrep { skillLocator = new() { secondary = skill }, secondaryRefillPercentage = 0.5f }.OnEnter();
-    Console.WriteLine($"Burst prep, secondary at {stock} of 3, stopwatch 1 of 4: {skill.stock}, stopwatch {skill.rechargeStopwatch}");
-}
+Console.Write($"Slam at proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, ");
+slam.DetonateAuthority();
+Console.WriteLine($"{ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
+var skill = new GenericSkill { maxStock = 3, rechargeStopwatch = 1, finalRechargeInterval = 4 };
+new LaserFatherBurstPrep { skillLocator = new() { secondary = skill }, secondaryRefillPercentage = 0.5f }.OnEnter();
+Console.WriteLine($"Burst prep, secondary at 0 of 3, stopwatch 1 of 4: {skill.stock}, stopwatch {skill.rechargeStopwatch}");
 var body = new GameObject("BrotherBody").AddComponent<CharacterBody>();
-body.aimRay = new Ray(new Vector3(0, 2, 5), new Vector3(0, -1, 0));
+body.aimRay = new(new(0, 2, 5), new(0, -1, 0));
 var laser = new LaserFatherCharged { characterBody = body };
-laser.laserOriginTransformSprinting.position = new Vector3(0, 1, 1);
 laser.OnEnter();
 foreach (bool sprinting in new[] { false, true })
 {

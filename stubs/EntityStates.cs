@@ -38,7 +38,8 @@ public class LaserFatherCharged : EntityState
     public static float maxDistance = 100;
     public GameObject laserEffect, laserEffectEnd;
     public ChildLocator laserChildLocator;
-    public Transform laserOriginTransformStanding = new(), laserOriginTransformSprinting = new();
+    // The model's two laser origins.
+    public Transform laserOriginTransformStanding = new() { position = new(0, 1, 0) }, laserOriginTransformSprinting = new() { position = new(0, 1, 1) };
 
     public InputBankTest.AimRayInfo GetCameraAimRay() => new(characterBody.aimRay, maxDistance);
 

@@ -37,8 +37,7 @@ namespace MonoMod.RuntimeDetour.HookGen
             return Prefix(__originalMethod, __instance, __args, ref result);
         }
 
-        // An On hook: calls the hook with an orig that runs the original body. A passed-through
-        // call leaves __result as Harmony gave it, a boxed default for a struct.
+        // An On hook: calls the hook with an orig that runs the original body.
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)
         {
             if (passing == __originalMethod)
@@ -49,18 +48,11 @@ namespace MonoMod.RuntimeDetour.HookGen
             var hook = hooks[__originalMethod];
             var orig = Delegate.CreateDelegate(hook.Method.GetParameters()[0].ParameterType, (MethodInfo)__originalMethod);
             passing = __originalMethod;
-            try
-            {
-                __result = hook.DynamicInvoke([orig, .. __originalMethod.IsStatic ? __args : [__instance, .. __args]]);
-            }
-            finally
-            {
-                passing = null;
-            }
+            __result = hook.DynamicInvoke([orig, __instance, .. __args]);
+            passing = null;
             return false;
         }
 
-        // An IL hook: runs the manipulators over the method's instructions.
         static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions, MethodBase __originalMethod)
         {
             var il = new ILContext(instructions);

@@ -80,9 +80,9 @@ public class ILCursor(ILContext context)
 
 public static class ILPatternMatchingExt
 {
-    public static bool MatchLdfld<T>(this Instruction instr, string name) =>
-        instr.OpCode == OpCodes.Ldfld && instr.Operand is FieldInfo f && f.DeclaringType == typeof(T) && f.Name == name;
+    public static bool MatchLdfld<T>(this Instruction instr, string name) => Match<T>(instr, OpCodes.Ldfld, name);
+    public static bool MatchCallvirt<T>(this Instruction instr, string name) => Match<T>(instr, OpCodes.Callvirt, name);
 
-    public static bool MatchCallvirt<T>(this Instruction instr, string name) =>
-        instr.OpCode == OpCodes.Callvirt && instr.Operand is MethodBase m && m.DeclaringType == typeof(T) && m.Name == name;
+    static bool Match<T>(Instruction instr, OpCode opcode, string name) =>
+        instr.OpCode == opcode && instr.Operand is MemberInfo member && member.DeclaringType == typeof(T) && member.Name == name;
 }

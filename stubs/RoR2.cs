@@ -1,7 +1,4 @@
-/*
- * Stand-in for the game's RoR2 namespace: a body, its buffs, a skill and the cleanse. The one
- * collider is flat ground at y = 0, and there are no aim-assist targets.
- */
+// Stand-in for the game's RoR2 namespace. The one collider is flat ground at y = 0; no aim-assist targets.
 using UnityEngine;
 
 namespace RoR2;

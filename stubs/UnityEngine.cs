@@ -62,9 +62,8 @@ public record struct Quaternion(Vector3 forward);
 
 public struct Ray(Vector3 origin, Vector3 direction)
 {
-    Vector3 _direction = direction.normalized;
     public Vector3 origin = origin;
-    public Vector3 direction { get => _direction; set => _direction = value.normalized; }
+    public Vector3 direction { get; set => field = value.normalized; } = direction.normalized;
 }
 
 public struct RaycastHit

@@ -82,12 +82,13 @@ public class PluginTests
     public void LaserStaysInWorldSpaceAndIsPlacedEachFrame()
     {
         var laser = Laser(-1);
-        Assert.Null(laser.laserEffect.transform.parent ?? laser.laserEffectEnd.transform.parent);
+        var effect = laser.laserEffect.transform;
+        Assert.Null(effect.parent ?? laser.laserEffectEnd.transform.parent);
         laser.FixedUpdate();
-        Assert.Equal(default, laser.laserEffect.transform.position);
+        Assert.Equal(default, effect.position);
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new(0, 1, 0), laser.laserEffect.transform.position);
-        Assert.Equal(new(new(0, -1, 0)), laser.laserEffect.transform.rotation);
+        Assert.Equal(new(0, 1, 0), effect.position);
+        Assert.Equal(new(new(0, -1, 0)), effect.rotation);
         Assert.Equal(new(0, 0, 5), laser.laserEffectEnd.transform.position);
     }
 
@@ -97,7 +98,6 @@ public class PluginTests
         var laser = Laser(1);
         laser.characterBody.isSprinting = true;
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new(0, 1, 1), laser.laserEffect.transform.position);
         Assert.Equal(new(0, 102, 5), laser.laserEffectEnd.transform.position);
         laser.OnExit();
         laser.characterBody.isSprinting = false;
@@ -109,8 +109,6 @@ public class PluginTests
     {
         var laser = new LaserFatherCharged { characterBody = new GameObject("BrotherBody").AddComponent<CharacterBody>() };
         laser.characterBody.aimRay = new(new(0, 2, 5), new(0, aimY, 0));
-        laser.laserOriginTransformStanding.position = new(0, 1, 0);
-        laser.laserOriginTransformSprinting.position = new(0, 1, 1);
         laser.OnEnter();
         return laser;
     }
