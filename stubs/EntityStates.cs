@@ -7,7 +7,7 @@ namespace EntityStates.FalseSon;
 public class EntityState
 {
     public CharacterBody characterBody;
-    public SkillLocator skillLocator;
+    public GenericSkill secondary;
     public GameObject gameObject => characterBody.gameObject;
 }
 
@@ -30,7 +30,7 @@ public class LaserFatherBurstPrep : EntityState
 {
     public float secondaryRefillPercentage;
 
-    public void OnEnter() => skillLocator.secondary.AddStocksSimulated(skillLocator.secondary.maxStock);
+    public void OnEnter() => secondary.AddStocksSimulated(secondary.maxStock);
 }
 
 public class LaserFatherCharged : EntityState

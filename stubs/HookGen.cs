@@ -4,6 +4,7 @@ using MonoMod.Cil;
 using RoR2;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using MonoMod.RuntimeDetour.HookGen;
 using static MonoMod.RuntimeDetour.HookGen.HookEndpointManager;
 using Game = EntityStates.FalseSon;
 
@@ -60,45 +61,43 @@ namespace MonoMod.RuntimeDetour.HookGen
             return il.ToCodeInstructions();
         }
     }
+
+    public abstract class GeneratedHooks<T>
+    {
+        // The game method that an event stands for: its name, less any overload suffix.
+        protected static MethodBase Method([CallerMemberName] string name = null) => typeof(T).GetMethod(name.Split('_')[0]);
+    }
 }
 
 namespace On.EntityStates.FalseSon
 {
-    public static class ClubGroundSlam
+    public class ClubGroundSlam : GeneratedHooks<Game.ClubGroundSlam>
     {
         public delegate void orig_OnEnter(Game.ClubGroundSlam self);
         public delegate void hook_OnEnter(orig_OnEnter orig, Game.ClubGroundSlam self);
         public delegate BlastAttack.Result orig_DetonateAuthority(Game.ClubGroundSlam self);
         public delegate BlastAttack.Result hook_DetonateAuthority(orig_DetonateAuthority orig, Game.ClubGroundSlam self);
-        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.ClubGroundSlam).GetMethod(name);
-
         public static event hook_OnEnter OnEnter { add => Add(Method(), value); remove => Remove(Method(), value); }
         public static event hook_DetonateAuthority DetonateAuthority { add => Add(Method(), value); remove => Remove(Method(), value); }
     }
 
-    public static class LaserFatherCharged
+    public class LaserFatherCharged : GeneratedHooks<Game.LaserFatherCharged>
     {
         public delegate void orig_OnEnter(Game.LaserFatherCharged self);
         public delegate void hook_OnEnter(orig_OnEnter orig, Game.LaserFatherCharged self);
-        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherCharged).GetMethod(name);
-
         public static event hook_OnEnter OnEnter { add => Add(Method(), value); remove => Remove(Method(), value); }
     }
 }
 
 namespace IL.EntityStates.FalseSon
 {
-    public static class LaserFatherBurstPrep
+    public class LaserFatherBurstPrep : GeneratedHooks<Game.LaserFatherBurstPrep>
     {
-        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherBurstPrep).GetMethod(name);
-
         public static event ILContext.Manipulator OnEnter { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
     }
 
-    public static class LaserFatherCharged
+    public class LaserFatherCharged : GeneratedHooks<Game.LaserFatherCharged>
     {
-        static MethodBase Method([CallerMemberName] string name = null) => typeof(Game.LaserFatherCharged).GetMethod(name);
-
         public static event ILContext.Manipulator OnEnter { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
         public static event ILContext.Manipulator FixedUpdate { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
     }
@@ -106,10 +105,8 @@ namespace IL.EntityStates.FalseSon
 
 namespace IL.RoR2
 {
-    public static class CleanseSystem
+    public class CleanseSystem : GeneratedHooks<global::RoR2.CleanseSystem>
     {
-        static MethodBase Method => typeof(global::RoR2.CleanseSystem).GetMethod("CleanseBodyServer");
-
-        public static event ILContext.Manipulator CleanseBodyServer_CharacterBody_refCleanseArgs { add => Modify(Method, value); remove => Unmodify(Method, value); }
+        public static event ILContext.Manipulator CleanseBodyServer_CharacterBody_refCleanseArgs { add => Modify(Method(), value); remove => Unmodify(Method(), value); }
     }
 }

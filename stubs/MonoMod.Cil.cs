@@ -63,18 +63,12 @@ public class ILCursor(ILContext context)
         return false;
     }
 
-    public ILCursor Emit(OpCode opcode) => Emit(opcode, null);
+    public void Emit(OpCode opcode) => context.Insert(Index++, opcode, null);
 
-    public ILCursor EmitDelegate<T>(T cb) where T : Delegate
+    public void EmitDelegate<T>(T cb) where T : Delegate
     {
         var call = CodeInstruction.CallClosure(cb);
-        return Emit(ILContext.CecilOpCodes[call.opcode.Value], call.operand);
-    }
-
-    ILCursor Emit(OpCode opcode, object operand)
-    {
-        context.Insert(Index++, opcode, operand);
-        return this;
+        context.Insert(Index++, ILContext.CecilOpCodes[call.opcode.Value], call.operand);
     }
 }
 

@@ -29,7 +29,7 @@ public static class BrotherKarmaUtils
     public static bool IsBrother(CharacterBody body) => body.gameObject.name.StartsWith("Brother");
 }
 
-public static class CleanseSystem
+public class CleanseSystem
 {
     public struct CleanseArgs;
 
@@ -52,11 +52,6 @@ public class GenericSkill
     public int stock, maxStock;
     public float rechargeStopwatch, finalRechargeInterval;
     public void AddStocksSimulated(int count) => stock = Math.Min(stock + count, maxStock);
-}
-
-public class SkillLocator
-{
-    public GenericSkill secondary;
 }
 
 public class BlastAttack

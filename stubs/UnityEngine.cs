@@ -14,31 +14,29 @@ public class GameObject(string name) : Object
 {
     public string name = name;
     public Transform transform = new();
-    List<Component> components = new();
+    List<MonoBehaviour> components = new();
 
-    public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+    public T AddComponent<T>() where T : MonoBehaviour => (T)AddComponent(typeof(T));
 
-    public Component AddComponent(Type type)
+    public MonoBehaviour AddComponent(Type type)
     {
-        var component = (Component)Activator.CreateInstance(type);
+        var component = (MonoBehaviour)Activator.CreateInstance(type);
         component.gameObject = this;
         components.Add(component);
         Call(component, "Awake");
         return component;
     }
 
-    public void SendMessage(string methodName) => components.ToList().ForEach(c => { if (this && c) Call(c, methodName); });
+    public void SendMessage(string methodName) => components.ForEach(c => { if (this && c) Call(c, methodName); });
 
-    static void Call(Component component, string methodName) =>
+    static void Call(MonoBehaviour component, string methodName) =>
         component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
 }
 
-public class Component : Object
+public class MonoBehaviour : Object
 {
     public GameObject gameObject;
 }
-
-public class MonoBehaviour : Component;
 
 public class Transform
 {

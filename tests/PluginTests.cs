@@ -8,22 +8,20 @@ public class PluginTests
 {
     static StringWriter output = new();
     static BepInEx.BaseUnityPlugin plugin;
-    static string loadOutput;
 
-    // Harmony's patches hold for the whole process: the plug-in loads once, in a fresh directory.
+    // Harmony's patches hold for the process: the plug-in loads once, in a fresh directory.
     static PluginTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
         Console.SetOut(output);
         plugin = BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll").Single();
-        loadOutput = output.ToString();
     }
 
     [Fact]
     public void LoadsWithItsConfigEntryAndEveryPatch()
     {
         Assert.Equal(["[main]", "does mithrix cleanse ruin = false"], File.ReadAllLines("BepInEx/config/com.eldelin.FalseSonFixes.cfg"));
-        Assert.DoesNotContain("[Error", loadOutput);
+        Assert.DoesNotContain("[Error", output.ToString());
     }
 
     [Fact]
@@ -37,13 +35,11 @@ public class PluginTests
         Assert.Equal(1, ClubGroundSlam.blastProcCoefficient);
     }
 
-    [Theory]
-    [InlineData(0, 1, 3)]
-    [InlineData(2, 3, 0)]
+    [Theory, InlineData(0, 1, 3), InlineData(2, 3, 0)]
     public void BurstPrepRefillsHalfTheSecondary(int stock, int stockAfter, float stopwatchAfter)
     {
         var skill = new GenericSkill { stock = stock, maxStock = 3, rechargeStopwatch = 1, finalRechargeInterval = 4 };
-        new LaserFatherBurstPrep { skillLocator = new() { secondary = skill }, secondaryRefillPercentage = 0.5f }.OnEnter();
+        new LaserFatherBurstPrep { secondary = skill, secondaryRefillPercentage = 0.5f }.OnEnter();
         Assert.Equal((stockAfter, stopwatchAfter), (skill.stock, skill.rechargeStopwatch));
     }
 
@@ -71,8 +67,10 @@ public class PluginTests
     public void AHookThatFindsNothingLogsAndLeavesTheMethod()
     {
         var method = typeof(PluginTests).GetMethod(nameof(Twice));
+        var log = new StringWriter();
+        Console.SetOut(log);
         MonoMod.RuntimeDetour.HookGen.HookEndpointManager.Modify(method, Delegate.CreateDelegate(typeof(ILContext.Manipulator), plugin, "LaserFatherBurstPrep_OnEnter"));
-        Assert.Contains("[Error  :FalseSonFixes] burt patch fail", output.ToString());
+        Assert.Contains("[Error  :FalseSonFixes] burt patch fail", log.ToString());
         Assert.Equal(4, method.Invoke(null, [2]));
     }
 
@@ -81,35 +79,25 @@ public class PluginTests
     [Fact]
     public void LaserStaysInWorldSpaceAndIsPlacedEachFrame()
     {
-        var laser = Laser(-1);
+        var laser = new LaserFatherCharged { characterBody = new GameObject("BrotherBody").AddComponent<CharacterBody>() };
+        laser.characterBody.aimRay = new(new(0, 2, 5), new(0, -1, 0));
+        laser.OnEnter();
         var effect = laser.laserEffect.transform;
         Assert.Null(effect.parent ?? laser.laserEffectEnd.transform.parent);
         laser.FixedUpdate();
         Assert.Equal(default, effect.position);
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new(0, 1, 0), effect.position);
+        Assert.Equal(laser.laserOriginTransformStanding.position, effect.position);
         Assert.Equal(new(new(0, -1, 0)), effect.rotation);
         Assert.Equal(new(0, 0, 5), laser.laserEffectEnd.transform.position);
-    }
-
-    [Fact]
-    public void LaserFollowsTheSprintOriginMissesUpwardAndStopsWithItsEffect()
-    {
-        var laser = Laser(1);
+        // Sprinting with the aim up, past the ground; then a frame after the effect is destroyed.
         laser.characterBody.isSprinting = true;
+        laser.characterBody.aimRay.direction = new(0, 1, 0);
         laser.laserEffect.SendMessage("LateUpdate");
         Assert.Equal(new(0, 102, 5), laser.laserEffectEnd.transform.position);
         laser.OnExit();
         laser.characterBody.isSprinting = false;
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(new(0, 1, 1), laser.laserEffect.transform.position);
-    }
-
-    static LaserFatherCharged Laser(float aimY)
-    {
-        var laser = new LaserFatherCharged { characterBody = new GameObject("BrotherBody").AddComponent<CharacterBody>() };
-        laser.characterBody.aimRay = new(new(0, 2, 5), new(0, aimY, 0));
-        laser.OnEnter();
-        return laser;
+        Assert.Equal(laser.laserOriginTransformSprinting.position, effect.position);
     }
 }
