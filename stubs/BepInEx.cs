@@ -49,7 +49,6 @@ namespace BepInEx.Configuration
     {
         Dictionary<string, object> entries = new();
 
-        // The value under the key in its section, else the default, written there.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
         {
             if (!entries.TryGetValue($"[{section}]{key}", out var entry))
@@ -60,7 +59,7 @@ namespace BepInEx.Configuration
                 if (line is null)
                 {
                     line = $"{key} = {(defaultValue is bool ? $"{defaultValue}".ToLower() : defaultValue)}";
-                    lines.InsertRange(start < 0 ? lines.Count : start + 1, start < 0 ? [$"[{section}]", line] : [line]);
+                    lines.InsertRange(start + 1, start < 0 ? [$"[{section}]", line] : [line]);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllLines(path, lines);
                 }

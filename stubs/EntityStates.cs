@@ -1,4 +1,4 @@
-// Stand-in for the game's False Son states, with plain bodies of the shape the plug-in's hooks look for.
+// Stand-in for the game's False Son states: plain bodies of the shape the plug-in's hooks look for.
 using RoR2;
 using UnityEngine;
 
@@ -18,7 +18,7 @@ public class ClubGroundSlam : EntityState
 
     public void OnEnter() => procCoefficient = blastProcCoefficient;
 
-    // Each detonation halves the shared coefficient that the next slam reads.
+    // Halves the shared coefficient that the next slam reads.
     public BlastAttack.Result DetonateAuthority()
     {
         blastProcCoefficient = procCoefficient / 2;
@@ -38,16 +38,15 @@ public class LaserFatherCharged : EntityState
     public static float maxDistance = 100;
     public GameObject laserEffect, laserEffectEnd;
     public ChildLocator laserChildLocator;
-    // The model's two laser origins.
     public Transform laserOriginTransformStanding = new() { position = new(0, 1, 0) }, laserOriginTransformSprinting = new() { position = new(0, 1, 1) };
 
     public InputBankTest.AimRayInfo GetCameraAimRay() => new(characterBody.aimRay, maxDistance);
 
     public void OnEnter()
     {
-        laserEffect = new GameObject("LaserEffect");
+        laserEffect = new("LaserEffect");
         laserChildLocator = laserEffect.AddComponent<ChildLocator>();
-        laserEffectEnd = new GameObject("LaserEffectEnd");
+        laserEffectEnd = new("LaserEffectEnd");
         laserEffect.transform.parent = laserOriginTransformStanding;
         laserEffectEnd.transform.parent = laserEffect.transform;
     }

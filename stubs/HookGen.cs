@@ -1,4 +1,4 @@
-// Replacement for MonoMod's generated On. and IL. hook events and their endpoint manager, over Harmony.
+// Replacement, over Harmony, for MonoMod's generated On. and IL. hook events and their manager.
 using HarmonyLib;
 using MonoMod.Cil;
 using RoR2;
@@ -14,31 +14,27 @@ namespace MonoMod.RuntimeDetour.HookGen
     {
         static Harmony harmony = new("HookGen");
         static Dictionary<MethodBase, Delegate> hooks = new(), manipulators = new();
-        // The method whose hook runs: orig calls it, and its prefix then lets the original body run.
+        // The method whose hook runs: orig calls it, and its prefix lets the original body run.
         [ThreadStatic] static MethodBase passing;
 
-        public static void Add(MethodBase method, Delegate hook) => Apply(method, hook, manipulators.GetValueOrDefault(method));
-        public static void Remove(MethodBase method, Delegate hook) => Apply(method, null, manipulators.GetValueOrDefault(method));
-        public static void Modify(MethodBase method, Delegate callback) => Apply(method, hooks.GetValueOrDefault(method), Delegate.Combine(manipulators.GetValueOrDefault(method), callback));
-        public static void Unmodify(MethodBase method, Delegate callback) => Apply(method, hooks.GetValueOrDefault(method), Delegate.Remove(manipulators[method], callback));
+        public static void Add(MethodBase method, Delegate hook) => Apply(method, hooks, hook);
+        public static void Remove(MethodBase method, Delegate hook) => Apply(method, hooks, null);
+        public static void Modify(MethodBase method, Delegate callback) => Apply(method, manipulators, Delegate.Combine(manipulators.GetValueOrDefault(method), callback));
+        public static void Unmodify(MethodBase method, Delegate callback) => Apply(method, manipulators, Delegate.Remove(manipulators[method], callback));
 
-        static void Apply(MethodBase method, Delegate hook, Delegate manipulator)
+        static void Apply(MethodBase method, Dictionary<MethodBase, Delegate> map, Delegate value)
         {
-            hooks[method] = hook;
-            manipulators[method] = manipulator;
+            map[method] = value;
             harmony.Unpatch(method, HarmonyPatchType.All, harmony.Id);
             var prefix = ((MethodInfo)method).ReturnType == typeof(void) ? nameof(PrefixVoid) : nameof(Prefix);
-            harmony.Patch(method, hook is null ? null : new HarmonyMethod(typeof(HookEndpointManager), prefix),
-                transpiler: manipulator is null ? null : new HarmonyMethod(typeof(HookEndpointManager), nameof(Transpiler)));
+            harmony.Patch(method, hooks.GetValueOrDefault(method) is null ? null : new HarmonyMethod(typeof(HookEndpointManager), prefix),
+                transpiler: manipulators.GetValueOrDefault(method) is null ? null : new HarmonyMethod(typeof(HookEndpointManager), nameof(Transpiler)));
         }
 
-        static bool PrefixVoid(MethodBase __originalMethod, object __instance, object[] __args)
-        {
-            object result = null;
-            return Prefix(__originalMethod, __instance, __args, ref result);
-        }
+        static object voidResult;
+        static bool PrefixVoid(MethodBase __originalMethod, object __instance, object[] __args) => Prefix(__originalMethod, __instance, __args, ref voidResult);
 
-        // An On hook: calls the hook with an orig that runs the original body.
+        // An On hook: calls the hook with an orig running the original.
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)
         {
             if (passing == __originalMethod)
@@ -47,9 +43,8 @@ namespace MonoMod.RuntimeDetour.HookGen
                 return true;
             }
             var hook = hooks[__originalMethod];
-            var orig = Delegate.CreateDelegate(hook.Method.GetParameters()[0].ParameterType, (MethodInfo)__originalMethod);
             passing = __originalMethod;
-            __result = hook.DynamicInvoke([orig, __instance, .. __args]);
+            __result = hook.DynamicInvoke([Delegate.CreateDelegate(hook.Method.GetParameters()[0].ParameterType, (MethodInfo)__originalMethod), __instance, .. __args]);
             passing = null;
             return false;
         }
@@ -64,7 +59,7 @@ namespace MonoMod.RuntimeDetour.HookGen
 
     public abstract class GeneratedHooks<T>
     {
-        // The game method that an event stands for: its name, less any overload suffix.
+        // The game method of an event: its name less any overload suffix.
         protected static MethodBase Method([CallerMemberName] string name = null) => typeof(T).GetMethod(name.Split('_')[0]);
     }
 }

@@ -35,7 +35,7 @@ public class ILContext
         return instruction;
     }
 
-    // Each original instruction is kept, with its labels and blocks, under its new opcode.
+    // Keeps the original instructions' labels and blocks.
     internal IEnumerable<CodeInstruction> ToCodeInstructions() => Instrs.Select(i =>
     {
         var code = originals.GetValueOrDefault(i) ?? new CodeInstruction(SRE.OpCodes.Nop);

@@ -1,4 +1,4 @@
-// Stand-in for the game's RoR2 namespace. The one collider is flat ground at y = 0; no aim-assist targets.
+// Stand-in for the game's RoR2 namespace. The one collider is the ground, at y = 0.
 using UnityEngine;
 
 namespace RoR2;

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine. Nothing is rendered; the host drives a frame by sending "LateUpdate".
-using System.Reflection;
+// Stand-in for the Unity engine. Nothing is rendered; a host drives a frame by sending "LateUpdate".
 
 namespace UnityEngine;
 
@@ -29,8 +28,7 @@ public class GameObject(string name) : Object
 
     public void SendMessage(string methodName) => components.ForEach(c => { if (this && c) Call(c, methodName); });
 
-    static void Call(MonoBehaviour component, string methodName) =>
-        component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+    static void Call(MonoBehaviour component, string methodName) => component.GetType().GetMethod(methodName)?.Invoke(component, null);
 }
 
 public class MonoBehaviour : Object

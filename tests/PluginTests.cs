@@ -9,7 +9,6 @@ public class PluginTests
     static StringWriter output = new();
     static BepInEx.BaseUnityPlugin plugin;
 
-    // Harmony's patches hold for the process: the plug-in loads once, in a fresh directory.
     static PluginTests()
     {
         Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
@@ -87,10 +86,9 @@ public class PluginTests
         laser.FixedUpdate();
         Assert.Equal(default, effect.position);
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(laser.laserOriginTransformStanding.position, effect.position);
+        Assert.Equal(new(0, 1, 0), effect.position);
         Assert.Equal(new(new(0, -1, 0)), effect.rotation);
         Assert.Equal(new(0, 0, 5), laser.laserEffectEnd.transform.position);
-        // Sprinting with the aim up, past the ground; then a frame after the effect is destroyed.
         laser.characterBody.isSprinting = true;
         laser.characterBody.aimRay.direction = new(0, 1, 0);
         laser.laserEffect.SendMessage("LateUpdate");
@@ -98,6 +96,6 @@ public class PluginTests
         laser.OnExit();
         laser.characterBody.isSprinting = false;
         laser.laserEffect.SendMessage("LateUpdate");
-        Assert.Equal(laser.laserOriginTransformSprinting.position, effect.position);
+        Assert.Equal(new(0, 1, 1), effect.position);
     }
 }
