@@ -7,8 +7,7 @@ BepInEx.Bootstrap.Chainloader.Load(AppContext.BaseDirectory + "FalseSonFix.dll")
 ClubGroundSlam.blastProcCoefficient = 0.3f;
 var slam = new ClubGroundSlam();
 slam.OnEnter();
-Console.Write($"Slam, proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, ");
-Console.WriteLine($"{slam.DetonateAuthority()}, {ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
+Console.WriteLine($"Slam, proc coefficient 0.3: {ClubGroundSlam.blastProcCoefficient} after OnEnter, {slam.DetonateAuthority()}, {ClubGroundSlam.blastProcCoefficient} after DetonateAuthority");
 var skill = new GenericSkill { maxStock = 3, rechargeStopwatch = 1, finalRechargeInterval = 4 };
 new LaserFatherBurstPrep { secondary = skill, secondaryRefillPercentage = 0.5f }.OnEnter();
 Console.WriteLine($"Burst prep, secondary 0 of 3, stopwatch 1 of 4: {skill.stock}, stopwatch {skill.rechargeStopwatch}");

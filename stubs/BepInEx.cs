@@ -42,7 +42,7 @@ namespace BepInEx.Configuration
 {
     public class ConfigEntry<T>
     {
-        public T Value { get; set; }
+        public T Value;
     }
 
     public class ConfigFile(string path)
@@ -51,7 +51,8 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
         {
-            if (!entries.TryGetValue($"[{section}]{key}", out var entry))
+            string id = $"[{section}]{key}";
+            if (!entries.TryGetValue(id, out var entry))
             {
                 var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : [];
                 int start = lines.IndexOf($"[{section}]");
@@ -63,7 +64,7 @@ namespace BepInEx.Configuration
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllLines(path, lines);
                 }
-                entries[$"[{section}]{key}"] = entry = new ConfigEntry<T> { Value = (T)Convert.ChangeType(line.Split('=')[1].Trim(), typeof(T)) };
+                entries[id] = entry = new ConfigEntry<T> { Value = (T)Convert.ChangeType(line.Split('=')[1].Trim(), typeof(T)) };
             }
             return (ConfigEntry<T>)entry;
         }

@@ -18,11 +18,10 @@ public class ClubGroundSlam : EntityState
 
     public void OnEnter() => procCoefficient = blastProcCoefficient;
 
-    // Halves the shared coefficient that the next slam reads.
     public BlastAttack.Result DetonateAuthority()
     {
         blastProcCoefficient = procCoefficient / 2;
-        return new BlastAttack.Result(1);
+        return new(1);
     }
 }
 

@@ -14,7 +14,7 @@ namespace MonoMod.RuntimeDetour.HookGen
     {
         static Harmony harmony = new("HookGen");
         static Dictionary<MethodBase, Delegate> hooks = new(), manipulators = new();
-        // The method whose hook runs: orig calls it, and its prefix lets the original body run.
+        // Set while a hook runs, so that its orig's call runs the original body.
         [ThreadStatic] static MethodBase passing;
 
         public static void Add(MethodBase method, Delegate hook) => Apply(method, hooks, hook);
@@ -34,7 +34,6 @@ namespace MonoMod.RuntimeDetour.HookGen
         static object voidResult;
         static bool PrefixVoid(MethodBase __originalMethod, object __instance, object[] __args) => Prefix(__originalMethod, __instance, __args, ref voidResult);
 
-        // An On hook: calls the hook with an orig running the original.
         static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args, ref object __result)
         {
             if (passing == __originalMethod)
@@ -59,7 +58,7 @@ namespace MonoMod.RuntimeDetour.HookGen
 
     public abstract class GeneratedHooks<T>
     {
-        // The game method of an event: its name less any overload suffix.
+        // An event's game method, less any overload suffix.
         protected static MethodBase Method([CallerMemberName] string name = null) => typeof(T).GetMethod(name.Split('_')[0]);
     }
 }

@@ -42,7 +42,7 @@ public class ILContext
         code.opcode = ReflectionOpCodes[i.OpCode.Value];
         code.operand = i.OpCode.OperandType == OperandType.InlineNone ? null : i.Operand;
         return code;
-    }).ToList();
+    });
 }
 
 public class ILCursor(ILContext context)

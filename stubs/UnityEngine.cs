@@ -53,7 +53,7 @@ public record struct Vector3(float x, float y, float z)
     public override string ToString() => $"({x}, {y}, {z})";
 }
 
-// A rotation kept as the direction it turns the forward axis to.
+// A rotation, kept as the direction it faces.
 public record struct Quaternion(Vector3 forward);
 
 public struct Ray(Vector3 origin, Vector3 direction)
