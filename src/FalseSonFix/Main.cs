@@ -41,18 +41,17 @@ namespace FalseSonFix
             IL.EntityStates.FalseSon.LaserFatherBurstPrep.OnEnter += LaserFatherBurstPrep_OnEnter;
             IL.EntityStates.FalseSon.LaserFatherCharged.OnEnter += LaserFatherCharged_OnEnter;
             IL.EntityStates.FalseSon.LaserFatherCharged.FixedUpdate += LaserFatherCharged_FixedUpdate;
-            On.EntityStates.FalseSon.LaserFatherCharged.OnEnter += LaserFatherCharged_OnEnter1;
+            On.EntityStates.FalseSon.LaserFatherCharged.OnEnter += LaserFatherCharged_OnEnter_AttachUpdater;
             
             IL.RoR2.CleanseSystem.CleanseBodyServer_CharacterBody_refCleanseArgs += CleanseSystem_CleanseBodyServer_CharacterBody_refCleanseArgs;
         }
 
-        private void LaserFatherCharged_OnEnter1(On.EntityStates.FalseSon.LaserFatherCharged.orig_OnEnter orig, LaserFatherCharged self)
+        private void LaserFatherCharged_OnEnter_AttachUpdater(On.EntityStates.FalseSon.LaserFatherCharged.orig_OnEnter orig, LaserFatherCharged self)
         {
             // The original runs first so laserEffect is assigned before the updater is attached to
             // it, and the updater is destroyed along with that effect.
             orig(self);
-            var e = self.laserEffect.AddComponent<LaserFatherEndpointUpdater>();
-            e.laser = self;
+            self.laserEffect.AddComponent<LaserFatherEndpointUpdater>().laser = self;
         }
 
         /// <summary>
