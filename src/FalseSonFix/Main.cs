@@ -177,16 +177,15 @@ namespace FalseSonFix
                 // delegate takes the skill, the ignored count and the state.
                 c.Next.OpCode = Cecil.Cil.OpCodes.Nop;
                 c.Emit(Cecil.Cil.OpCodes.Ldarg_0);
-                c.EmitDelegate((GenericSkill skill, int _, LaserFatherBurstPrep lfbp) =>
+                c.EmitDelegate((GenericSkill skill, int _, LaserFatherBurstPrep burstPrep) =>
                 {
                     // For example, refill 0.5, maxStock 3, stopwatch 1 and interval 4 give 1.5 +
                     // 0.25 = 1.75. The stock gains 1 and the stopwatch becomes 0.75 × 4 = 3.
-                    float num = lfbp.secondaryRefillPercentage * (float)skill.maxStock;
-                    float num2 = skill.rechargeStopwatch;
-                    num += num2 / skill.finalRechargeInterval;
+                    float stocks = burstPrep.secondaryRefillPercentage * skill.maxStock;
+                    stocks += skill.rechargeStopwatch / skill.finalRechargeInterval;
                     // The clamp never lowers the stock and caps it at maxStock.
-                    skill.stock = (int)Mathf.Clamp((float)skill.stock + Mathf.Floor(num), (float)skill.stock, (float)skill.maxStock);
-                    skill.rechargeStopwatch = (num - Mathf.Floor(num)) * skill.finalRechargeInterval;
+                    skill.stock = (int)Mathf.Clamp(skill.stock + Mathf.Floor(stocks), skill.stock, skill.maxStock);
+                    skill.rechargeStopwatch = (stocks - Mathf.Floor(stocks)) * skill.finalRechargeInterval;
                     if (skill.stock >= skill.maxStock)
                     {
                         skill.rechargeStopwatch = 0f;
