@@ -202,9 +202,9 @@ namespace FalseSonFix
         /// </summary>
         private BlastAttack.Result ClubGroundSlam_DetonateAuthority(On.EntityStates.FalseSon.ClubGroundSlam.orig_DetonateAuthority orig, ClubGroundSlam self)
         {
-            var t = orig(self);
+            var result = orig(self);
             ClubGroundSlam.blastProcCoefficient = 1;
-            return t;
+            return result;
         }
 
         private void ClubGroundSlam_OnEnter(On.EntityStates.FalseSon.ClubGroundSlam.orig_OnEnter orig, ClubGroundSlam self)
